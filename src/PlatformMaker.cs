@@ -54,7 +54,7 @@ public class PlatformMaker : MonoBehaviour {
     public bool UseRandomTileset;
 
     public Transform LayerListParent;
-    public Layer[] Layers;
+    public TextureCreator.Layer[] Layers;
 
     public int LayerIndex;
     public Texture2D CurrentLayerTexture, TileAnimationTexture;

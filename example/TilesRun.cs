@@ -1,0 +1,1 @@
+public static class TilesRun { public static void Run(string dir) { } }

@@ -1,0 +1,1 @@
+public static class ToolsRun { public static void Run(string dir) { } }
