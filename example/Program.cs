@@ -81,7 +81,7 @@ public static class Program
         return c;
     }
 
-    public static string F(float f) => f.ToString("0.##", CultureInfo.InvariantCulture);
+    public static string F(float f) => (Math.Abs(f) < 0.005f ? 0 : f).ToString("0.##", CultureInfo.InvariantCulture);
     public static string F(Vector3 v) => "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")";
     public static string F(Vector2 v) => "(" + F(v.x) + ", " + F(v.y) + ")";
 }

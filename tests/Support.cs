@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -17,6 +18,10 @@ static class Scene
 
     public static T Get<T>(string name) where T : class => GameObject.Find(name).GetComponent<T>();
     public static Transform At(string name) => GameObject.Find(name).transform;
+
+    /// <summary>The scripts of type T on active scene objects.</summary>
+    public static T[] All<T>() where T : Component =>
+        EngineHost.Objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c != null).ToArray();
 }
 
 static class Near
