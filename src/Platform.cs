@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Plain data for one static box, stored as centre Position and half-extent Size; slopes (Type 2)
+/// Plain data for one static box, stored as centre Position and half-extent Size; slopes (Type 6)
 /// also carry SlopeFactor.
 /// </summary>
 [System.Serializable]
@@ -26,9 +26,9 @@ public class Platform
         Type = type;
         Index = index;
 
-        // Type 2 is a slope: Index 0 or 1 rises along x, higher Index along z. A zero size on that
+        // Type 6 is a slope: Index 0 or 1 rises along x, higher Index along z. A zero size on that
         // axis divides to infinity or NaN.
-        if (Type == 2)
+        if (Type == 6)
         {
             if (Index < 2)
             {
@@ -53,7 +53,7 @@ public class Platform
         Type = type;
         Index = index;
 
-        if (Type == 2)
+        if (Type == 6)
         {
             if (Index < 2)
             {

@@ -175,12 +175,6 @@ public class Player : PhysicObject
         // GravityDec is put back to 1000 each frame after use, so any change lasts a single frame.
         GravityDec = 1000;
 
-        // Position.y is floored at 50 first, so the check below for y < -100 can never pass.
-        if (Position.y < 50)
-        {
-            Position.y = 50;
-        }
-
         if (Position.y < -100 && !Dead)
         {
             Dead = true;

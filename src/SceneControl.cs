@@ -68,7 +68,7 @@ public class SceneControl : MonoBehaviour
 	}
 
 	public static void RestartScene(){
-		StartLoadScene (CurrentScene - 1);
+		StartLoadScene (CurrentScene);
 	}
 
 	/// <summary>
