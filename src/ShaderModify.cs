@@ -31,6 +31,7 @@ public class ShaderModify : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        ModifyColor();
     }
 	/// <summary>
 	/// The tint is only applied when the material has instancing enabled. Reading .material gives

@@ -29,6 +29,14 @@ public class ShaderTextureJoiner : MonoBehaviour
 		{
 			Directory.CreateDirectory(Application.dataPath+"/Resources/MaterialTextures");
 		}
+
+		//Join the slot's texture into its channel and save the combined texture
+		if(!CheckNullTexture(texIndex))
+		{
+			Texture2D joined = JoinTextures(texIndex, texTypeIndex);
+			if(joined != null)
+				File.WriteAllBytes(Application.dataPath+"/Resources/MaterialTextures/"+materialName+workTex, joined.EncodeToPNG());
+		}
 	}//JoinShaderTextures fun
 	
 	private static bool CheckNullTexture(int texIndex)

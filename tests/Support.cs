@@ -7,9 +7,10 @@ using Xunit;
 /// <summary>Loads the example's scenes on a fresh engine stand-in.</summary>
 static class Scene
 {
-    public static void Load(System.Action register, int index = 0, int seed = 1)
+    public static void Load(System.Action register, int index = 0, int seed = 1, bool playing = true)
     {
         EngineHost.Reset();
+        EngineHost.Playing = playing;
         EngineHost.DeltaTime = 1f / 60f;
         Random.InitState(seed);
         register();
