@@ -896,10 +896,10 @@ public class PlatformMaker : MonoBehaviour {
 
             string layerdirpatch = "/Layer" + LayerLetters[i];
 
-            if (Directory.Exists(patch + layerdirpatch)) {
-                // Resources.Load is given "/LayerX" without the scene folder prefix, so it does
-                // not point inside the directory it just checked.
-                StageTex = Resources.Load(layerdirpatch) as Texture2D;
+            if (File.Exists(patch + layerdirpatch + ".png")) {
+                // Loads the layer saved by SaveStageTextures from the scene's folder.
+                StageTex = Resources.Load(SceneManager.GetActiveScene().name + "_TilesetManager" + layerdirpatch) as Texture2D;
+                StageLayers[i] = StageTex;
                 print(layerdirpatch + " loaded! at" + Time.time);
             } else {
                 StageTex = new Texture2D(StageSize.x / StageGridSize, StageSize.y / StageGridSize);
@@ -912,7 +912,7 @@ public class PlatformMaker : MonoBehaviour {
 
                 StageTex.SetPixels(tint);
 
-                if (lastLayerTextures != null && lastLayerTextures.Length > 0 && lastLayerTextures[i]) {
+                if (lastLayerTextures != null && lastLayerTextures.Length > i && lastLayerTextures[i]) {
 
                     int diffX = StageTex.width - lastLayerTextures[i].width;
                     int diffY = StageTex.height - lastLayerTextures[i].height;
@@ -1009,8 +1009,8 @@ public class PlatformMaker : MonoBehaviour {
             LayersTilesets = new Texture2D[TManager.transform.childCount];
             for (int i = 0; i < lastLayerTiles.Length && i < LayersTilesets.Length; i++) {
                 LayersTilesets[i] = lastLayerTiles[i];
-                TManager.Tilesets.Add(lastLayerTiles[i]);
             }
+            TManager.Tilesets.AddRange(LayersTilesets);
         } else {
             LayersTilesets = new Texture2D[TManager.transform.childCount];
         }
@@ -1167,8 +1167,7 @@ public class PlatformMaker : MonoBehaviour {
             Directory.CreateDirectory(dirpatch);
         }
         if (texname == null) { texname = "StageTexture"; }
-        // The file name is appended with a backslash separator.
-        string resourcestext = "\\" + texname + ".png";
+        string resourcestext = "/" + texname + ".png";
         File.WriteAllBytes(dirpatch + resourcestext, bytes);
     }
 
