@@ -18,8 +18,6 @@ namespace UnityEngine
         public static Vector3 MousePosition;
         public static int FrameCount { get; private set; }
         public static float Now { get; private set; }
-        /// <summary>Exceptions that scripts threw; like Unity, the loop logs them and goes on.</summary>
-        public static readonly List<Exception> Errors = new List<Exception>();
 
         static readonly Dictionary<int, (string name, Action build)> Scenes = new Dictionary<int, (string, Action)>();
         static readonly List<GameObject> Live = new List<GameObject>();
@@ -34,11 +32,11 @@ namespace UnityEngine
 
         public static void AddScene(int buildIndex, string name, Action build) => Scenes[buildIndex] = (name, build);
 
-        /// <summary>Forgets every scene, object, key and error, and sets time back to 0.</summary>
+        /// <summary>Forgets every scene, object and key, and sets time back to 0.</summary>
         public static void Reset()
         {
             foreach (GameObject go in Live.ToList()) DestroyNow(go);
-            Scenes.Clear(); DestroyQueue.Clear(); Touching.Clear(); Errors.Clear();
+            Scenes.Clear(); DestroyQueue.Clear(); Touching.Clear();
             held.Clear(); down.Clear();
             pendingLoad = null; loading = null; FrameCount = 0; Now = 0; Playing = true; Editor = false;
             ActiveScene = new Scene(0, "");
@@ -211,9 +209,9 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Log(b, e.InnerException); }
         }
 
+        /// <summary>Like Unity, the loop logs what a script threw and goes on.</summary>
         static void Log(Behaviour b, Exception e)
         {
-            Errors.Add(e);
             Console.Error.WriteLine($"{e.GetType().Name} in {b.GetType().Name} on {b.name}: {e.Message}");
         }
 
@@ -273,8 +271,8 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Space, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, R, X, Z, UpArrow, DownArrow, LeftArrow, RightArrow, Mouse0, Mouse1, Mouse2
+        Space, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A, R, X, Z, UpArrow, DownArrow, LeftArrow, RightArrow, Mouse0
     }
 
     public static class Input

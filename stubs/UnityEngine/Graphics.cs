@@ -151,7 +151,6 @@ namespace UnityEngine
         public void SetTextureOffset(string property, Vector2 offset) => offsets[property] = offset;
         public Vector2 GetTextureOffset(string property) => offsets.TryGetValue(property, out var v) ? v : Vector2.zero;
         public void SetTextureScale(string property, Vector2 scale) => scales[property] = scale;
-        public Vector2 GetTextureScale(string property) => scales.TryGetValue(property, out var v) ? v : Vector2.one;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
