@@ -57,6 +57,13 @@ public class MazeTests
         return go.GetComponent<MazeEnemy>();
     }
 
+    void MazeReloadsAfterTheFade()
+    {
+        EngineHost.Frames(30);
+        Assert.Equal(2, Active());
+        Assert.NotSame(mc, Get<MazeCreator>("MazeCreator"));
+    }
+
     Vector2Int Cell() => MazeScenes.CellOf(player.transform.position);
 
     [Fact]
@@ -217,9 +224,7 @@ public class MazeTests
         Assert.True(ui.WaitingMessageKey);
         Assert.True(ui.MessageImage.color.a >= 1);
         EngineHost.Frame(KeyCode.Z);
-        EngineHost.Frames(30);
-        Assert.Equal(2, Active());
-        Assert.NotSame(mc, Get<MazeCreator>("MazeCreator"));
+        MazeReloadsAfterTheFade();
     }
 
     [Fact]
@@ -259,9 +264,7 @@ public class MazeTests
     {
         Empty();
         EngineHost.Frame(KeyCode.R);
-        EngineHost.Frames(30);
-        Assert.Equal(2, Active());
-        Assert.NotSame(mc, Get<MazeCreator>("MazeCreator"));
+        MazeReloadsAfterTheFade();
     }
 
     [Fact]

@@ -35,11 +35,17 @@ namespace UnityEngine
         /// <summary>Forgets every scene, object and key, and sets time back to 0.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in Live.ToList()) DestroyNow(go);
-            Scenes.Clear(); DestroyQueue.Clear(); Touching.Clear();
-            held.Clear(); down.Clear();
-            pendingLoad = null; loading = null; FrameCount = 0; Now = 0; Playing = true; Editor = false;
+            Unload();
+            Scenes.Clear(); held.Clear(); down.Clear();
+            FrameCount = 0; Now = 0; Playing = true; Editor = false;
             ActiveScene = new Scene(0, "");
+        }
+
+        static void Unload()
+        {
+            foreach (GameObject go in Live.ToList()) DestroyNow(go);
+            Live.Clear(); DestroyQueue.Clear(); Touching.Clear();
+            pendingLoad = null; loading = null;
         }
 
         public static IEnumerable<GameObject> Objects => Live.Where(g => !g.destroyed);
@@ -54,9 +60,7 @@ namespace UnityEngine
         /// <summary>Destroys the last scene's objects, builds the scene, then Awake and OnEnable on every script.</summary>
         public static void LoadScene(int buildIndex)
         {
-            foreach (GameObject go in Live.ToList()) DestroyNow(go);
-            Live.Clear(); DestroyQueue.Clear(); Touching.Clear();
-            pendingLoad = null; loading = null;
+            Unload();
             var scene = Scenes[buildIndex];
             ActiveScene = new Scene(buildIndex, scene.name);
             built = new List<GameObject>();
@@ -126,7 +130,6 @@ namespace UnityEngine
                 foreach (GameObject g in Tree(child.gameObject)) yield return g;
         }
 
-        internal static int FrameNumber => FrameCount;
         internal static bool KeyHeld(KeyCode k) => held.Contains(k);
         internal static bool KeyDown(KeyCode k) => down.Contains(k);
 
@@ -137,12 +140,12 @@ namespace UnityEngine
                 Live.Add(g);
                 built?.Add(g);
             }
-            if (built == null) Wake(new[] { go });
+            Wake(go);
         }
 
         internal static void Added(Component c)
         {
-            if (built == null && !c.gameObject.prefab && c is Behaviour b && c.gameObject.activeInHierarchy) Wake(b);
+            if (built == null && !c.gameObject.prefab && c is Behaviour b && c.gameObject.activeInHierarchy) Wake(new List<Behaviour> { b });
         }
 
         internal static void Wake(GameObject go)
@@ -150,20 +153,14 @@ namespace UnityEngine
             if (built == null && !go.prefab) Wake(new[] { go });
         }
 
-        static void Wake(IEnumerable<GameObject> roots)
+        static void Wake(IEnumerable<GameObject> roots) =>
+            Wake(roots.SelectMany(Tree).Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Behaviour>()).ToList());
+
+        static void Wake(List<Behaviour> scripts)
         {
-            var scripts = roots.SelectMany(Tree).Where(g => g.activeInHierarchy)
-                .SelectMany(g => g.components.OfType<Behaviour>()).ToList();
             foreach (Behaviour b in scripts)
                 if (!b.awoken) { b.awoken = true; Send(b, "Awake"); }
             foreach (Behaviour b in scripts) if (b.isEnabled && !b.destroyed) Send(b, "OnEnable");
-        }
-
-        static void Wake(Behaviour b)
-        {
-            b.awoken = true;
-            Send(b, "Awake");
-            if (b.isEnabled) Send(b, "OnEnable");
         }
 
         internal static GameObject Find(string name) => Live.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);

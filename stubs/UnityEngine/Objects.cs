@@ -264,7 +264,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName)
         {
             var routine = (IEnumerator)EngineHost.Method(GetType(), methodName).Invoke(this, null);
-            var entry = new Routine { Name = methodName, Body = routine, Frame = EngineHost.FrameNumber };
+            var entry = new Routine { Name = methodName, Body = routine, Frame = EngineHost.FrameCount };
             coroutines.Add(entry);
             if (!routine.MoveNext()) coroutines.Remove(entry);
             return new Coroutine();
