@@ -290,7 +290,7 @@ public class TextureCreator : MonoBehaviour
 
     public void ClearLayer(int index)
     {
-        Layers[index] = CreateLayer(true);
+        Layers[index] = CreateLayer(index == LayerIndex);
         UpdateLayerTextures();
     }
 
@@ -1529,6 +1529,7 @@ public class TextureCreator : MonoBehaviour
         BMode = l.BMode;
         ColorList = l.ColorList;
         ColorTimesList = l.ColorTimesList;
+        ToneMinMax = l.ToneMinMax;
         ToneMinMaxR = l.ToneMinMaxR;
         ToneMinMaxG = l.ToneMinMaxG;
         ToneMinMaxB = l.ToneMinMaxB;
@@ -1603,6 +1604,7 @@ public class TextureCreator : MonoBehaviour
         l.BMode = BMode;
         l.ColorList = ColorList;
         l.ColorTimesList = ColorTimesList;
+        l.ToneMinMax = ToneMinMax;
         l.ToneMinMaxR = ToneMinMaxR;
         l.ToneMinMaxG = ToneMinMaxG;
         l.ToneMinMaxB = ToneMinMaxB;

@@ -20,8 +20,8 @@ public class Utilities : MonoBehaviour
 
 
 	/// <summary>
-	/// Every instance is placed at the prefab's own position, shifted by a random offset inside
-	/// areaSize. The origin argument does not move it.
+	/// Every instance is placed at the prefab's own position plus origin, shifted by a random
+	/// offset inside areaSize.
 	/// </summary>
 	public static void CreateInstances(GameObject gb, int count, Vector3 origin, Vector3 areaSize, bool changeColor, bool changeRotation)
 	{
@@ -43,7 +43,7 @@ public class Utilities : MonoBehaviour
 			if (changeRotation)
 				t.eulerAngles = new Vector3(Random.value * 360f, Random.value * 360f, Random.value * 360f);
 		
-			t.position += areaQuant;
+			t.position += spawnPos + areaQuant;
 			t.GetComponent<MeshRenderer>().SetPropertyBlock(block);
 		}
 	}

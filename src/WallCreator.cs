@@ -36,7 +36,7 @@ public class WallCreator : MonoBehaviour
 					// slot.
 					if (Random.Range (0, RandomAmount) < 1 || z == 0 || z == CellCount.y) {
 						GameObject gb = Instantiate (WallInstances [Random.Range (0, WallInstances.Length)], transform);
-						gb.transform.position = new Vector3 (StartPosition.x + x * CellSize, StartPosition.y, z * CellSize);
+						gb.transform.position = new Vector3 (StartPosition.x + x * CellSize, StartPosition.y, StartPosition.z + z * CellSize);
 					}
 				}
 			}
@@ -44,7 +44,7 @@ public class WallCreator : MonoBehaviour
 				for (int z = 0; z < CellCount.y; z++) {
 					if (Random.Range (0, RandomAmount) < 1 || x == 0 || x == CellCount.x) {
 						GameObject gb = Instantiate (WallInstances [Random.Range (0, WallInstances.Length)], transform);
-						gb.transform.position = new Vector3 (x * CellSize, StartPosition.y, StartPosition.z + z * CellSize);
+						gb.transform.position = new Vector3 (StartPosition.x + x * CellSize, StartPosition.y, StartPosition.z + z * CellSize);
 						gb.transform.Rotate (0, 90, 0);
 					}
 				}
@@ -55,7 +55,7 @@ public class WallCreator : MonoBehaviour
 				for (int x = 0; x < CellCount.x+1; x++) {
 					for (int z = 0; z < CellCount.y+1; z++) {
 						GameObject gb = Instantiate (CornerInstances [Random.Range (0, CornerInstances.Length)], transform);
-						gb.transform.position = new Vector3 (x * CellSize, StartPosition.y, z * CellSize);
+						gb.transform.position = new Vector3 (StartPosition.x + x * CellSize, StartPosition.y, StartPosition.z + z * CellSize);
 					}
 				}
 			}

@@ -148,6 +148,33 @@ public class PainterTests
     }
 
     [Fact]
+    public void T1_ClearingAnotherLayerKeepsTheCurrentOne()
+    {
+        Paint(t => { t.PointSizeX = t.PointSizeY = 20; t.PointColor = Color.red; });
+        painter.ClearLayer(4);
+        EngineHost.Frame();
+        Assert.Equal(Color.red, At(100, 100));
+        Assert.Equal(20, painter.PointSizeX);
+    }
+
+    [Fact]
+    public void T1_ALayerKeepsItsToneRange()
+    {
+        Paint(t => t.ToneMinMax = new Vector2(0.2f, 0.3f));
+        painter.ChangeLayer(1, true, true);
+        painter.ToneMinMax = new Vector2(0.9f, 1);
+        painter.ChangeLayer(0, true, true);
+        Assert.Equal(new Vector2(0.2f, 0.3f), painter.ToneMinMax);
+    }
+
+    [Fact]
+    public void T1_AColourListLeftUnsetKeepsThePointColour()
+    {
+        Paint(t => { t.PointSizeX = t.PointSizeY = 20; t.PointColor = Color.red; t.CRandomMode = ColorRandomMode.RandomFromList; });
+        Assert.Equal(Color.red, At(100, 100));
+    }
+
+    [Fact]
     public void T1_TextureBrushesAreSlicedFromTheTopLeftAndTintedByTheColour()
     {
         Paint(t =>
@@ -210,6 +237,17 @@ public class DressingTests
     }
 
     [Fact]
+    public void T3_WallPiecesMeetAwayFromTheOrigin()
+    {
+        Load(ToolsRun.Register, 1, playing: false);
+        var walls = Get<WallCreator>("WallCreator");
+        walls.StartPosition = new Vector3(1000, 0, 500);
+        walls.Generate = true;
+        EngineHost.Frame();
+        Assert.All(walls.transform.Cast<Transform>(), t => { Assert.InRange(t.position.x, 1000, 1400); Assert.InRange(t.position.z, 500, 800); });
+    }
+
+    [Fact]
     public void T3_UtilitiesScattersCopiesAndMovesTheCamera()
     {
         Load(ToolsRun.Register, 2);
@@ -217,7 +255,7 @@ public class DressingTests
         Assert.Equal(new Vector3(9814.4f, 4518f, 2399f), At("Main Camera").position);
         GameObject[] rocks = EngineHost.Objects.Where(g => g.name == "Rock(Clone)").ToArray();
         Assert.Equal(5000, rocks.Length);
-        Assert.All(rocks, r => Assert.InRange(r.transform.position.x, 10, 5010));
+        Assert.All(rocks, r => Assert.InRange(r.transform.position.x, -1990, 3010));
         var block = new MaterialPropertyBlock();
         rocks[0].GetComponent<MeshRenderer>().GetPropertyBlock(block);
         Color first = block.GetColor("_TintColor");

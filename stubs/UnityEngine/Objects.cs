@@ -111,11 +111,12 @@ namespace UnityEngine
                 f.SetValue(to, Copy(f.GetValue(from), f.FieldType, map));
         }
 
-        /// <summary>Gives null serialized lists an empty list, as the serializer does on load.</summary>
+        /// <summary>Gives null serialized lists and arrays an empty one, as the serializer does on load.</summary>
         internal static void FillLists(Component c)
         {
             foreach (FieldInfo f in Fields(c.GetType()))
-                if (IsList(f.FieldType) && f.GetValue(c) == null) f.SetValue(c, Activator.CreateInstance(f.FieldType));
+                if (f.GetValue(c) == null && (IsList(f.FieldType) || f.FieldType.IsArray))
+                    f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
         }
 
         static object Copy(object value, Type type, Dictionary<Object, Object> map)
