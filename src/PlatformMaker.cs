@@ -491,8 +491,9 @@ public class PlatformMaker : MonoBehaviour {
                     new Color(TileIndex, TileType -0.01f, targetDir, this.TileType), AutoTilingOn, 0, this);
 
             } else {
+                UseRandomTileset = TileTypeInt % 2 > 0;
                 StageTileTexture = TillingUtilities.PaintBucket(StageTileTexture, posx, posy,
-                    new Color(TileIndex, TileType, targetDir, this.TileType), AutoTilingOn, TileTypeInt, this);
+                    new Color(TileIndex, TileType, targetDir, this.TileType), AutoTilingOn, TileTypeInt / 2, this);
             }
 
 
@@ -896,7 +897,7 @@ public class PlatformMaker : MonoBehaviour {
 
             string layerdirpatch = "/Layer" + LayerLetters[i];
 
-            if (File.Exists(patch + layerdirpatch + ".png")) {
+            if (loadfromresources && File.Exists(patch + layerdirpatch + ".png")) {
                 // Loads the layer saved by SaveStageTextures from the scene's folder.
                 StageTex = Resources.Load(SceneManager.GetActiveScene().name + "_TilesetManager" + layerdirpatch) as Texture2D;
                 StageLayers[i] = StageTex;

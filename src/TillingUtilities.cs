@@ -17,7 +17,7 @@ public class TillingUtilities : MonoBehaviour
 		List<Vector2Int> autoTile = new List<Vector2Int>();
 		cellSearch.Add(new Vector2Int(startx, starty));
 		Color oldc = tex.GetPixel (cellSearch [0].x, cellSearch [0].y);
-		if (cellSearch [0].x < tex.width - 1)
+		if (cellSearch [0].x < tex.width)
 			if (CompareColorsRG (tex.GetPixel (cellSearch [0].x, cellSearch [0].y), oldc)) {
 				tex.SetPixel (cellSearch [0].x, cellSearch [0].y, newc);
 				if (setAutoTile)

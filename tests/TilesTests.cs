@@ -42,6 +42,17 @@ public class TilesTests : IDisposable
     }
 
     [Fact]
+    public void T2_ResizingAfterASaveCopiesTheLayersIntoTheNewSize()
+    {
+        Paint(0, 2, 2, 3, 2);
+        pm.SaveStageTextures(FilterMode.Point);
+        pm.StageSizeTimes = new Vector2Int(2, 1);
+        pm.CheckLastChanges();
+        Assert.Equal(64, Layer.width);
+        Assert.Equal("03,02,0,1", Code(2, 2));
+    }
+
+    [Fact]
     public void T2_PencilSelectionIsClippedAtTheBorder()
     {
         Paint(0, 30, 5, 4, 1, 3, 2);
@@ -63,6 +74,27 @@ public class TilesTests : IDisposable
         Paint(2, 12, 12, 0, 0);
         Assert.Equal("   --    ", Code(12, 12));
         Assert.Equal(16 + 8, Painted());
+    }
+
+    [Fact]
+    public void T2_FillReachesAnEnclosedCellInTheLastColumn()
+    {
+        Paint(0, 30, 10, 6, 1, 2, 3);
+        Paint(2, 31, 11, 0, 0);
+        Paint(1, 31, 11, 8, 3);
+        Assert.Equal("08,02,0,1", Code(31, 11));
+    }
+
+    [Fact]
+    public void T2_FillReadsItsAutoTileSelectorAsThePencilDoes()
+    {
+        Paint(0, 11, 11, 6, 1, 3, 3);
+        Paint(2, 12, 12, 0, 0);
+        pm.UseAutoTileset = true;
+        Paint(0, 20, 20, 3, 0);
+        Paint(0, 25, 20, 2, 0);
+        Paint(1, 12, 12, 3, 0);
+        Assert.Equal(Code(20, 20), Code(12, 12));
     }
 
     [Fact]
