@@ -118,7 +118,7 @@ public static class PlatformerScene
     public static void Print()
     {
         GameObject go = GameObject.Find("Player");
-        if (go == null) return;
+        if (go == null || !EngineHost.Started(go.GetComponent<Player>())) return;
         var player = go.GetComponent<Player>();
         Transform camera = GameObject.Find("Camera").transform;
         var control = GameObject.Find("PlatformControl").GetComponent<PlatformControl>();

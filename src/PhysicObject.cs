@@ -444,9 +444,9 @@ public class PhysicObject : MonoBehaviour{
                                 CurrentRotPlat = p;
                             }
 
-                            // Atan2 returns radians but 90 is added as if it were degrees. The
-                            // resulting angle feeds Sin and Cos, which also take radians.
-                            float angle = (Mathf.Atan2(p.Position.z - Position.z, p.Position.x - Position.x)) + 90;
+                            // A quarter turn in radians from the direction to the centre gives the
+                            // tangent, which Sin and Cos turn into the push.
+                            float angle = (Mathf.Atan2(p.Position.z - Position.z, p.Position.x - Position.x)) + Mathf.PI / 2;
                             RotPlatRotation = rotdist;
                             float xSpeed = 100, zSpeed = 100;
                             // Index 0 flips both components, which reverses the spin direction of

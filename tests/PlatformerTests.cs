@@ -185,12 +185,10 @@ public class PlatformerTests
     [Fact]
     public void P3_TurningDiscCarriesThePlayerRound()
     {
-        Land(1550, 140, 1100, 2);
-        Vector3 before = player.Position;
-        EngineHost.Frames(20);
+        Land(1550, 140, 1100, 100);
         Assert.True(player.Grounded);
-        Assert.True(Vector3.Distance(before, player.Position) > 20);
-        Assert.NotEqual(Vector3.zero, player.AutoSpeed);
+        Assert.InRange(Vector2.Distance(new Vector2(1500, 1100), new Vector2(player.Position.x, player.Position.z)), 45, 60);
+        Assert.True(player.Position.x < 1460);
     }
 
     float Bounce(params KeyCode[] keys)

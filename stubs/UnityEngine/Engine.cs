@@ -112,6 +112,9 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) Frame(keys);
         }
 
+        /// <summary>Whether the script's Start has run; a scene loaded at the end of a frame starts on the next.</summary>
+        public static bool Started(MonoBehaviour b) => b.started;
+
         static bool Step(MonoBehaviour b, Routine r)
         {
             try { return r.Body.MoveNext(); }
