@@ -118,8 +118,9 @@ public static class PlatformerScene
     public static void Print()
     {
         GameObject go = GameObject.Find("Player");
-        if (go == null || !EngineHost.Started(go.GetComponent<Player>())) return;
+        if (go == null) return;
         var player = go.GetComponent<Player>();
+        if (!EngineHost.Started(player)) return;
         Transform camera = GameObject.Find("Camera").transform;
         var control = GameObject.Find("PlatformControl").GetComponent<PlatformControl>();
         var loader = GameObject.Find("SceneControl").GetComponent<SceneControl>();

@@ -69,7 +69,7 @@ namespace UnityEngine
             {
                 var made = built;
                 built = null;
-                foreach (GameObject g in made) foreach (Component c in g.components) Serializer.FillLists(c);
+                foreach (GameObject g in made) foreach (Component c in g.components) Serializer.FillUnset(c);
                 Wake(made.Where(g => !g.prefab && (g.transform.parent == null || !made.Contains(g.transform.parent.gameObject))));
             }
         }

@@ -112,7 +112,7 @@ namespace UnityEngine
         }
 
         /// <summary>Gives null serialized lists and arrays an empty one, as the serializer does on load.</summary>
-        internal static void FillLists(Component c)
+        internal static void FillUnset(Component c)
         {
             foreach (FieldInfo f in Fields(c.GetType()))
                 if (f.GetValue(c) == null && (IsList(f.FieldType) || f.FieldType.IsArray))
