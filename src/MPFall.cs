@@ -31,11 +31,11 @@ public class MPFall : MovingPlatform
             else if (TopObjects > 0)
             {
                 Position = StartPosition;
-                Position.x += Random.Range(-2, 2);
+                Position.x += Random.Range(-2, 3);
                 CheckObjectCollisionX();
-                Position.z += Random.Range(-2, 2);
+                Position.z += Random.Range(-2, 3);
                 CheckObjectCollisionZ();
-                CurrentTimeToFall += Time.deltaTime;
+                CurrentTimeToFall += TimeToMove;
             }
             else
             {

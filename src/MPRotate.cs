@@ -4,8 +4,7 @@ public class MPRotate : MovingPlatform
 {
     public Vector3 CenterPoint;
     /// <summary>
-    /// Angle in radians: Cos and Sin take radians, yet the wrap is at 360, so the angle runs far
-    /// past a single turn before it resets.
+    /// Angle in radians, as Cos and Sin take it; it wraps after each whole turn of 2π.
     /// </summary>
     public float CurrentPoint;
     /// <summary>
@@ -24,13 +23,13 @@ public class MPRotate : MovingPlatform
         Position.y = CenterPoint.y + Mathf.Sin(CurrentPoint) * Radius.y;
         CheckObjectCollisionY();
         CurrentPoint += Time.deltaTime;
-        if(CurrentPoint > 360)
+        if(CurrentPoint > Mathf.PI * 2)
         {
-            CurrentPoint = CurrentPoint - 360;
+            CurrentPoint = CurrentPoint - Mathf.PI * 2;
         }
         else if(CurrentPoint < 0)
         {
-            CurrentPoint = 360 + CurrentPoint;
+            CurrentPoint = Mathf.PI * 2 + CurrentPoint;
         }
         transform.position = Position;
         CurrentTimeToMove -= TimeToMove;

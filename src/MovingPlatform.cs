@@ -207,11 +207,11 @@ public class MovingPlatform : MonoBehaviour
         foreach (MovingPlatformGroup mpg in pc.MovingPlatformGroups)
         {
             Platform p = mpg.PlatformRef;
-            if (Mathf.Abs(p.Position.x - Position.x) < p.Size.x + transform.localScale.x)
+            if (Mathf.Abs(p.Position.x - Position.x) < p.Size.x + Size.x)
             {
-                if (Mathf.Abs(p.Position.z - Position.z) < p.Size.z + transform.localScale.z)
+                if (Mathf.Abs(p.Position.z - Position.z) < p.Size.z + Size.z)
                 {
-                    if (Mathf.Abs(p.Position.y - Position.y) < p.Size.y + transform.localScale.y)
+                    if (Mathf.Abs(p.Position.y - Position.y) < p.Size.y + Size.y)
                     {
                         mpg.MovingPlatformsList.Add(this);
                         MPGroupRef = mpg;

@@ -551,14 +551,14 @@ public class PhysicObject : MonoBehaviour{
     }
 
     /// <summary>
-    /// The surface height uses only the x offset on a circle of radius Size.y, y = centre + sqrt(r²
-    /// − dx²) + Scale.y. For example, r = 10 and dx = 6 gives the centre plus 8 plus Scale.y. Once
-    /// dx passes r, the sphere is released.
+    /// The surface height uses the x and z offsets on a sphere of radius Size.y, y = centre +
+    /// sqrt(r² − dx² − dz²) + Scale.y. For example, r = 10, dx = 6 and dz = 0 gives the centre plus
+    /// 8 plus Scale.y. Once the offset passes r, the sphere is released.
     /// </summary>
     void SetSpherePosition(Platform p, float dist){
         float ang = Mathf.Atan2(p.Position.y - Position.y, p.Position.x - Position.x);
 
-        float num = Mathf.Pow(p.Size.y, 2) - Mathf.Pow(p.Position.x - Position.x, 2);
+        float num = Mathf.Pow(p.Size.y, 2) - Mathf.Pow(p.Position.x - Position.x, 2) - Mathf.Pow(p.Position.z - Position.z, 2);
         if (num >= 0)
         {
             float sqrt = Mathf.Sqrt(num);
@@ -924,8 +924,12 @@ public class PhysicObject : MonoBehaviour{
                             Gravity = 0;
                             Grounded = true;
                             // TopObjects goes up only on the first landing on a given platform,
-                            // and goes down on leaving, so repeat landings do not count twice.
+                            // and goes down on leaving, so repeat landings do not count twice. A
+                            // platform stepped off straight onto this one counts one fewer.
                             if(CurrentMPlatform != p){
+                                if(CurrentMPlatform){
+                                    CurrentMPlatform.TopObjects--;
+                                }
                                 p.TopObjects++;
                             }
                             CurrentMPlatform = p;
@@ -948,6 +952,10 @@ public class PhysicObject : MonoBehaviour{
                                 StartPosition = SafePosition;
                             }
                             if(CurrentMPlatform != p){
+                                if(CurrentMPlatform){
+                                    CurrentMPlatform.TopObjects--;
+                                }
+                                p.TopObjects++;
                                 //velocidade que o objeto entra influencia no sentido que a engrenagem vai pro lado oposto
                                 p.NormalSpeedDirections.y += (int)(Gravity * 0.01f);
                                 if(p.NormalSpeedDirections.y > 1){
@@ -981,6 +989,9 @@ public class PhysicObject : MonoBehaviour{
                             Gravity = 0;
                             Grounded = true;
                             if(CurrentMPlatform != p){
+                                if(CurrentMPlatform){
+                                    CurrentMPlatform.TopObjects--;
+                                }
                                 p.TopObjects++;
                             }
                             CurrentMPlatform = p;

@@ -97,14 +97,14 @@ public class Player : PhysicObject
         //Movement
         if (Input.GetKey(KeyCode.UpArrow))
         {
-            // Speed builds by Speed per second until MaxSpeed, then snaps to Speed.
+            // Speed builds by Speed per second until MaxSpeed, then holds at MaxSpeed.
             if (Aceleration < MaxSpeed)
             {
                 Aceleration += Speed * Time.deltaTime;
             }
             else
             {
-                Aceleration = Speed;
+                Aceleration = MaxSpeed;
             }
         }
         else if (Input.GetKey(KeyCode.DownArrow))

@@ -48,6 +48,14 @@ public class PlatformerTests
         Assert.Equal(control.MovingPlatformsList, group.MovingPlatformsList);
         Assert.All(control.MovingPlatformsList, m => Assert.Same(group, m.MPGroupRef));
         Assert.Null(GameObject.Find("MPGroupTemplate"));
+        var apart = new GameObject("Apart");
+        apart.transform.position = new Vector3(960, 100, 1300);
+        apart.transform.localScale = new Vector3(100, 20, 100);
+        apart.AddComponent<MeshRenderer>();
+        apart.AddComponent<MovingPlatform>().PCREf = control;
+        EngineHost.Frame();
+        Assert.Null(apart.GetComponent<MovingPlatform>().MPGroupRef);
+        Assert.Equal(4, group.MovingPlatformsList.Count);
     }
 
     [Fact]
@@ -112,8 +120,10 @@ public class PlatformerTests
     {
         Land(310, 260, 700);
         Assert.Equal(50 + Mathf.Sqrt(50 * 50 - 10 * 10) + 50, player.Position.y, 1);
+        Land(300, 260, 730);
+        Assert.Equal(50 + Mathf.Sqrt(50 * 50 - 30 * 30) + 50, player.Position.y, 1);
         Land(300, 100, 600);
-        EngineHost.Frames(25, KeyCode.UpArrow);
+        EngineHost.Frames(40, KeyCode.UpArrow);
         Assert.True(player.Position.y > 110 && player.Grounded);
     }
 
@@ -247,7 +257,7 @@ public class PlatformerTests
         EngineHost.Frames(30);
         Assert.Equal(150, faller.Position.y);
         Assert.InRange(faller.Position.x, 698, 702);
-        EngineHost.Frames(170);
+        EngineHost.Frames(40);
         Assert.True(faller.Position.y < 150);
         Assert.True(player.Position.y < 210);
         EngineHost.Frames(60);
@@ -286,6 +296,11 @@ public class PlatformerTests
         Vector3 gap = player.Position - rotator.Position;
         EngineHost.Frames(20);
         Near.Equal(gap, player.Position - rotator.Position, 2);
+        ((MPRotate)rotator).CurrentPoint = 359.99f;
+        EngineHost.Frame();
+        Vector3 before = rotator.Position;
+        EngineHost.Frame();
+        Assert.True(Vector3.Distance(before, rotator.Position) < 2);
     }
 
     [Fact]
