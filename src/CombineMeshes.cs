@@ -92,11 +92,11 @@ public class CombineMeshes : MonoBehaviour
             //Translate to Center
             if (CreateFromCenter)
             {
-                // Moves the start back by half the grid, e.g. 4 cells at spacing 10 start at -20
-                // and end at +10.
-                StartPosition.x -= InstanceSpace * CubeSize.x * 0.5f;
-                StartPosition.y -= InstanceSpace * CubeSize.y * 0.5f;
-                StartPosition.z -= InstanceSpace * CubeSize.z * 0.5f;
+                // Moves the start back by half the grid's span, e.g. 4 cells at spacing 10 start at
+                // -15 and end at +15.
+                StartPosition.x -= InstanceSpace * (CubeSize.x - 1) * 0.5f;
+                StartPosition.y -= InstanceSpace * (CubeSize.y - 1) * 0.5f;
+                StartPosition.z -= InstanceSpace * (CubeSize.z - 1) * 0.5f;
             }
 
             for (int i = 0; i < CubeSize.x; i++)

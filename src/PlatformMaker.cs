@@ -472,7 +472,8 @@ public class PlatformMaker : MonoBehaviour {
         if (ToolIndex == 1) {
 
             // Fill auto-tiles only when the selected tile is on tileset row 0. Otherwise the fill
-            // colour is shifted down one row to skip the auto-tile selector row.
+            // colour is shifted down one row to skip the auto-tile selector row, as the pencil's
+            // is, when the auto tileset is in use.
             if (TileType <= 0) {
                 AutoTilingOn = true;
             }
@@ -488,7 +489,7 @@ public class PlatformMaker : MonoBehaviour {
 
             if (!AutoTilingOn) {
                 StageTileTexture = TillingUtilities.PaintBucket(StageTileTexture, posx, posy,
-                    new Color(TileIndex, TileType -0.01f, targetDir, this.TileType), AutoTilingOn, 0, this);
+                    new Color(TileIndex, TileType - RelativeAutoTileType, targetDir, this.TileType), AutoTilingOn, 0, this);
 
             } else {
                 UseRandomTileset = TileTypeInt % 2 > 0;
@@ -1130,6 +1131,8 @@ public class PlatformMaker : MonoBehaviour {
     }
 
     public void CreateLayer() {
+        // GetStageTileTexture names five layers (LayerLetters), so no layer is added past them.
+        if (TManager.transform.childCount >= 5) { return; }
         GameObject newobj = GameObject.CreatePrimitive(PrimitiveType.Quad);
         newobj.transform.SetParent(TManager.transform);
         GetStageTileTexture(true);}
@@ -1210,9 +1213,8 @@ public class PlatformMaker : MonoBehaviour {
                 childMaterial.SetTexture("_TileMapTex", LayersTilesets[i]);
 
                 TManager.TilesetColor[i] = LayersColors[i];
-                // Only slots that already hold a tileset are overwritten. Count >= i still allows
-                // i == Count.
-                if (TManager.Tilesets != null && TManager.Tilesets.Count > 0 && TManager.Tilesets.Count >= i && TManager.Tilesets[i]) {
+                // Only slots that already hold a tileset are overwritten.
+                if (TManager.Tilesets != null && TManager.Tilesets.Count > 0 && TManager.Tilesets.Count > i && TManager.Tilesets[i]) {
                     TManager.Tilesets[i] = LayersTilesets[i];
                 }
             }

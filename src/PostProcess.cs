@@ -24,6 +24,6 @@ public class PostProcess : MonoBehaviour
 
     void OnRenderImage(RenderTexture source, RenderTexture destination)
     {
-        Graphics.Blit(source, PMaterial);
+        Graphics.Blit(source, destination, PMaterial);
     }
 }

@@ -178,6 +178,7 @@ public class TextureCreator : MonoBehaviour
     private bool DiscartBrush;
     private int BrushIndex;
     private Texture2D CurrentBrushTexture;
+    private Texture2D ResizedBrushTexture;
     private int BrushWidth;
     private int BrushHeight;
 
@@ -321,8 +322,11 @@ public class TextureCreator : MonoBehaviour
         SetPosEffect();
         CTexture.Apply();
         // The fresh texture replaces only the active layer's texture; the other layers keep
-        // theirs.
+        // theirs. The texture it replaces is freed unless another layer still holds it.
+        Texture2D TempOldTexture = Layers[LayerIndex].Texture;
         Layers[LayerIndex].Texture = CTexture;
+        if (TempOldTexture && System.Array.FindIndex(Layers, l => l.Texture == TempOldTexture) < 0)
+            DestroyImmediate(TempOldTexture);
         UpdateLayerTextures();
         BlendLayerTextures();
         // The merged image goes to the "_MainTexture" property, so the shader on the renderer or
@@ -358,11 +362,11 @@ public class TextureCreator : MonoBehaviour
         else
         {
             // Free example: PointHorizontalSpace 0.5 on 1024 gives step 1024 - 512 = 512 and 1024
-            // / 512 + 1 = 3 columns.
+            // / 512 + 1 = 3 columns. At 1 the step stays at 1 pixel.
             amountX = (int)(PointHorizontalSpace * (TextureSize));
             amountY = (int)(PointVerticalSpace * (TextureSize));
-            sizeX = TextureSize - amountX;
-            sizeY = TextureSize - amountY;
+            sizeX = Mathf.Max(1, TextureSize - amountX);
+            sizeY = Mathf.Max(1, TextureSize - amountY);
             amountX = (int)(TextureSize / sizeX) + 1;
             amountY = (int)(TextureSize / sizeY) + 1;
         }
@@ -454,6 +458,9 @@ public class TextureCreator : MonoBehaviour
             CurrentPointSizeX = 50;
             CurrentPointSizeY = 50;
 
+            // The last preview is freed; a cell of BrushList shown by a texture brush is kept.
+            if (BrushTexture && (BrushList == null || System.Array.IndexOf(BrushList, BrushTexture) < 0))
+                DestroyImmediate(BrushTexture);
             BrushTexture = new Texture2D(CurrentPointSizeX, CurrentPointSizeY);
             Color[] brushColors = new Color[CurrentPointSizeX * CurrentPointSizeY];
             int n = 0;
@@ -485,11 +492,11 @@ public class TextureCreator : MonoBehaviour
     /// </summary>
     private void SetBrushTexture()
     {
-        BrushIndex = CurrentBrush;
+        BrushIndex = Mathf.Clamp(CurrentBrush, 0, BrushList.Length - 1);
         switch (BRandomMode)
         {
             case SizeRandomMode.NoRandom:
-                BrushIndex = CurrentBrush;
+                BrushIndex = Mathf.Clamp(CurrentBrush, 0, BrushList.Length - 1);
                 break;
 
             case SizeRandomMode.Random:
@@ -920,9 +927,16 @@ public class TextureCreator : MonoBehaviour
             }
         }
 
-        // Only the local parameter is replaced; the cell in BrushList keeps its pixels. The new
-        // texture is never applied, as only GetPixel reads it.
-        brush = new Texture2D(sizex, sizey);
+        // Only the local parameter is replaced; the cell in BrushList keeps its pixels. The resized
+        // brush is written into one texture, made again (and the old one freed) only when the size
+        // changes. It is never applied, as only GetPixel reads it.
+        if (!ResizedBrushTexture || ResizedBrushTexture.width != sizex || ResizedBrushTexture.height != sizey)
+        {
+            if (ResizedBrushTexture)
+                DestroyImmediate(ResizedBrushTexture);
+            ResizedBrushTexture = new Texture2D(sizex, sizey);
+        }
+        brush = ResizedBrushTexture;
         brush.SetPixels(newpix);
         CurrentBrushTexture = brush;
     }
@@ -1231,12 +1245,13 @@ public class TextureCreator : MonoBehaviour
             if (PENormalMap)
             {
                 colcolors = SetBlackWhite(colcolors);
+                Color[] TempColors = (Color[])colcolors.Clone();
 
                 for (int i = 0; i < colcolors.Length; i++)
                 {
-                    // Each pixel copies the one at the mirrored index, which flips the image both
-                    // ways on the way through.
-                    colcolors[i] = colcolors[colcolors.Length - i - 1];
+                    // Each pixel copies the one at the mirrored index of a copy, which flips the
+                    // image both ways.
+                    colcolors[i] = TempColors[colcolors.Length - i - 1];
                 }
             }
 
@@ -1332,8 +1347,9 @@ public class TextureCreator : MonoBehaviour
                     {
                         Texture2D tex = new Texture2D(BrushWidth, BrushHeight);
                         // Texture rows start at the bottom, so the read is flipped to take cells
-                        // from the top row down.
-                        tex.SetPixels(TextureBrush.GetPixels(x * BrushWidth, TextureBrush.height - BrushHeight - y * BrushHeight, BrushWidth, BrushHeight));
+                        // from the top row down. Cells start at whole cell sizes, of which the
+                        // top-left BrushWidth by BrushHeight is read.
+                        tex.SetPixels(TextureBrush.GetPixels(x * (int)(TextureBrush.width / CellCount.x), TextureBrush.height - BrushHeight - y * (int)(TextureBrush.height / CellCount.y), BrushWidth, BrushHeight));
                         BrushList[r] = tex;
                         r++;
                         if (r >=BrushList.Length)

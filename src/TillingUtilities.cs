@@ -138,10 +138,10 @@ public class TillingUtilities : MonoBehaviour
 				}
 			}
 		} else {//vertical flip
-			// The index math for the vertical flip uses height as the row stride.
-			for (int i = 0; i < width; i++) {
-				for (int j = 0; j < height; j++) {
-					c[i * height + j] = st [((height - i) - 1) * height + j];
+			// Rows are width long: row i takes row height - 1 - i.
+			for (int i = 0; i < height; i++) {
+				for (int j = 0; j < width; j++) {
+					c[i * width + j] = st [((height - i) - 1) * width + j];
 				}
 			}
 		}
@@ -168,16 +168,16 @@ public class TillingUtilities : MonoBehaviour
 				for (int i = 0; i < st.Length; i++) {
 					st [i] = arr[i];
 				}
-				for (int i = 0; i < width; i++) {
-					for (int j = 0; j < height; j++) {
-						arr[i * height + j] = st [((height - i) - 1) * height + j];
+				for (int i = 0; i < height; i++) {
+					for (int j = 0; j < width; j++) {
+						arr[i * width + j] = st [((height - i) - 1) * width + j];
 					}
 				}
 				break;
 			case 1://Vertical flip
-				for (int i = 0; i < width; i++) {
-					for (int j = 0; j < height; j++) {
-						arr[i * height + j] = original[((height - i) - 1) * height + j];
+				for (int i = 0; i < height; i++) {
+					for (int j = 0; j < width; j++) {
+						arr[i * width + j] = original[((height - i) - 1) * width + j];
 					}
 				}
 				break;

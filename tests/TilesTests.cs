@@ -70,7 +70,7 @@ public class TilesTests : IDisposable
         Paint(0, 14, 11, 6, 1, 1, 3);
         Paint(1, 12, 12, 8, 3);
         Assert.Equal(16 + 9, Painted());
-        Assert.Equal("08,02,0,1", Code(13, 13));
+        Assert.Equal("08,03,0,1", Code(13, 13));
         Paint(2, 12, 12, 0, 0);
         Assert.Equal("   --    ", Code(12, 12));
         Assert.Equal(16 + 8, Painted());
@@ -82,7 +82,7 @@ public class TilesTests : IDisposable
         Paint(0, 30, 10, 6, 1, 2, 3);
         Paint(2, 31, 11, 0, 0);
         Paint(1, 31, 11, 8, 3);
-        Assert.Equal("08,02,0,1", Code(31, 11));
+        Assert.Equal("08,03,0,1", Code(31, 11));
     }
 
     [Fact]
@@ -182,6 +182,7 @@ public class TilesTests : IDisposable
     {
         Paint(0, 2, 2, 3, 2);
         pm.CreateLayer();
+        pm.CreateLayer();
         Assert.Equal(5, pm.TManager.transform.childCount);
         Assert.Equal(5, pm.StageLayers.Length);
         Assert.Equal("03,02,0,1", Code(2, 2));
@@ -227,6 +228,12 @@ public class TilesTests : IDisposable
         Assert.Equal(new[] { Color.red, Color.green, Color.blue, Color.white }, TillingUtilities.FlipTexture(t, 2).GetPixels());
         Assert.Equal(new[] { Color.blue, Color.white, Color.red, Color.green }, TillingUtilities.FlipArray(new[] { Color.red, Color.green, Color.blue, Color.white }, 2, 2, 1));
         Assert.Equal(new[] { Color.green, Color.red, Color.white, Color.blue }, TillingUtilities.FlipArray(new[] { Color.red, Color.green, Color.blue, Color.white }, 2, 2, 0));
+        Color[] wide = { Color.red, Color.green, Color.blue, Color.white, Color.black, Color.magenta };
+        Assert.Equal(new[] { Color.white, Color.black, Color.magenta, Color.red, Color.green, Color.blue }, TillingUtilities.FlipArray((Color[])wide.Clone(), 2, 3, 1));
+        var w = new Texture2D(3, 2);
+        w.SetPixels(wide);
+        Assert.Equal(new[] { Color.white, Color.black, Color.magenta, Color.red, Color.green, Color.blue }, TillingUtilities.FlipTexture(w, 1).GetPixels());
+        Assert.Equal(new[] { Color.blue, Color.green, Color.red, Color.magenta, Color.black, Color.white }, TillingUtilities.FlipTexture(w, 2).GetPixels());
         int[] Row(int row) => Enumerable.Range(0, 16).Select(x => Mathf.RoundToInt(pm.TileAnimationTexture.GetPixel(x, row).r * 100)).ToArray();
         Assert.Equal(new[] { 0, 1, 2, 3, 3, 2, 1, 0, 0, 1, 2, 3, 3, 2, 1, 0 }, Row(2));
         Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6, 7, 7, 6, 5, 4, 3, 2, 1, 0 }, Row(4));

@@ -77,6 +77,8 @@ public class PainterTests
         Assert.Equal(0, At(0, 32).a);
         Paint(t => { t.PointSizeX = t.PointSizeY = 1; t.PointHorizontalSpace = t.PointVerticalSpace = 0.5f; t.StartPositionX = t.StartPositionY = 512; t.BOBMode = BrushOutBorderMode.Seamless; });
         Assert.Equal(4, Painted());
+        Paint(t => { t.PointSizeX = t.PointSizeY = 1; t.PointHorizontalSpace = 1; t.StartPositionX = 0; });
+        Assert.Equal(1023, Painted());
     }
 
     [Fact]
@@ -116,8 +118,9 @@ public class PainterTests
         Assert.Equal(0.1f, At(100, 100).b, 4);
         Paint(t => { stamp(t); t.PENormalMap = true; });
         Assert.Equal(0, At(100, 100).a);
+        Assert.Equal(new Color(0.6f, 0.6f, 0.6f), At(1023 - 100, 1023 - 100));
         Paint(t => { stamp(t); t.PENormalMap = true; t.StartPositionX = t.StartPositionY = 900; });
-        Assert.Equal(new Color(0.6f, 0.6f, 0.6f), At(900, 900));
+        Assert.Equal(0, At(900, 900).a);
         Assert.Equal(new Color(0.6f, 0.6f, 0.6f), At(1023 - 900, 1023 - 900));
         Paint(t => { stamp(t); t.PETvLines = true; });
         Assert.Equal(0, At(100, 96).a);
@@ -145,6 +148,13 @@ public class PainterTests
         EngineHost.Frame();
         Assert.Equal(Color.black, painter.PointColor);
         Assert.Equal(0, painter.Layers[2].Texture.GetPixels().Count(c => c.a > 0));
+        Texture2D shown = painter.CTexture;
+        painter.CopyLayer(4);
+        EngineHost.Frame();
+        Assert.True(shown && painter.Layers[4].Texture == shown);
+        shown = painter.CTexture;
+        EngineHost.Frame();
+        Assert.False(shown);
     }
 
     [Fact]
@@ -187,6 +197,15 @@ public class PainterTests
         Assert.Equal(ToolsRun.BrushSheet().GetPixels(0, 32, 32, 32), painter.BrushList[0].GetPixels());
         Assert.Equal(Color.red, At(100, 100));
         Assert.Equal(0, At(100 - 10, 100).a);
+        painter.CurrentBrush = 9;
+        EngineHost.Frame();
+        Assert.Equal(Color.red, At(100, 100));
+        var sheet = new Texture2D(128, 128);
+        sheet.SetPixels(64, 0, 64, 128, Enumerable.Repeat(Color.blue, 64 * 128).ToArray());
+        painter.TextureBrush = sheet;
+        painter.CreateBrushTextures(true);
+        Assert.Equal(50, painter.BrushList[1].width);
+        Assert.All(painter.BrushList[1].GetPixels(), c => Assert.Equal(Color.blue, c));
     }
 }
 
@@ -320,6 +339,7 @@ public class ChannelAndRenderingTests
         int draws = Graphics.BlitCount;
         EngineHost.Frames(2);
         Assert.Equal(2, Graphics.BlitCount - draws);
+        Assert.NotNull(Graphics.BlitDestination);
         Assert.True(Get<PostProcess>("Camera").PMaterial.IsKeywordEnabled("_PIXELATE"));
     }
 }

@@ -231,9 +231,10 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        /// <summary>Counts the draws through a material; nothing is drawn.</summary>
+        /// <summary>Counts the draws through a material and keeps the last one's destination; nothing is drawn.</summary>
         public static int BlitCount;
-        public static void Blit(Texture source, Material mat) => BlitCount++;
+        public static RenderTexture BlitDestination;
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { BlitCount++; BlitDestination = dest; }
     }
 
     public class Sprite : Object { }
