@@ -122,17 +122,17 @@ public class MazeCreator : MonoBehaviour
                     Cells[x][y] = (i + 1) * -1;
                 }
             }
-            // This multiplies the field itself, so it keeps growing with each regeneration, even
-            // in the same Stage.
-            EnemyRandomAmount *= Stage; //Stage
+            // The amount is scaled by Stage into a local, so each regeneration starts from the
+            // inspector value.
+            float TempEnemyAmount = EnemyRandomAmount * Stage; //Stage
             // The first Cap enemies use type 0 and the rest type 1. From stage 2 about a quarter
             // are type 1, e.g. amount 8 gives Cap 6.
-            int Cap = (int)EnemyRandomAmount - 1;
+            int Cap = (int)TempEnemyAmount - 1;
             if (Stage > 1)
             {
-                Cap = (int)(EnemyRandomAmount - EnemyRandomAmount / 4);
+                Cap = (int)(TempEnemyAmount - TempEnemyAmount / 4);
             }
-            for (int i = 0; i < EnemyRandomAmount; i++)
+            for (int i = 0; i < TempEnemyAmount; i++)
             {
                 int x = Random.Range(0, CellCount.x);
                 int y = Random.Range(0, CellCount.y);

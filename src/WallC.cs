@@ -32,7 +32,8 @@ public class WallC : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if(MoveAxis != Vector3.zero)
+        // A deleted wall stops sliding, so it never marks a cell it will not stay in.
+        if(MoveAxis != Vector3.zero && !Destroied)
         {
             transform.Translate(MoveAxis * MoveSpeed * Time.deltaTime);
             PatchSize += MoveSpeed * Time.deltaTime;

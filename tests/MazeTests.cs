@@ -95,6 +95,9 @@ public class MazeTests
         EngineHost.Frame();
         Assert.NotSame(before, mc.Cells);
         Assert.Equal(10, All<WallC>().Count(w => w.HaveItem < 0));
+        MazeCreator.Stage = 2;
+        for (int i = 0; i < 3; i++) { EngineHost.Frame(KeyCode.A); EngineHost.Frame(); }
+        Assert.InRange(All<MazeEnemy>().Count(e => e.transform.parent == mc.transform), 1, 4);
     }
 
     [Fact]
@@ -143,6 +146,13 @@ public class MazeTests
         Assert.Equal(new Vector2Int(9, 5), pushed.MazeIndex);
         Assert.Equal(1, mc.Cells[9][5]);
         Assert.Equal(Vector3.zero, pushed.MoveAxis);
+        WallC deleted = Wall(6, 5, 1);
+        EngineHost.Frame(KeyCode.Z);
+        EngineHost.Frames(5);
+        deleted.Delete();
+        EngineHost.Frames(60);
+        Assert.False(deleted);
+        Assert.Equal(0, mc.Cells[7][5] + mc.Cells[8][5]);
     }
 
     [Fact]
