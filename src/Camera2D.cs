@@ -114,8 +114,8 @@ public class Camera2D : MonoBehaviour
 			
 			transform.position = Position;
 
-			// Rechecks every frame so a window resize resets the size and borders.
-			if(CurrentResolution != Screen.height * 0.5f)
+			// Rechecks every frame so a window resize, in height or width, resets the size and borders.
+			if(CurrentResolution != Screen.height * 0.5f || StageBorders.x != Screen.width * 0.5f)
 			{
 				ActualizeResolution();
 			}

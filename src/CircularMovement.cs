@@ -55,21 +55,20 @@ public class CircularMovement : MonoBehaviour
     }
     // Get the position based on the circle equation
     CurrentPosition.x = CenterPoint.x + Mathf.Cos(CurrentPoint) * CircleRadius.x;
-    // CurrentPoint goes to Cos and Sin as radians, yet it is wrapped at 360 below, so one lap is
-    // 2π and the wrap happens only after about 57 laps.
+    // CurrentPoint goes to Cos and Sin as radians, so it is wrapped below after each lap of 2π.
     CurrentPosition.z = CenterPoint.z + Mathf.Sin(CurrentPoint) * CircleRadius.y;
     // Go through the circle
     CurrentPoint += Speed * CwFactor * Time.deltaTime;
     // Check the limit of a cycle
-    if (CurrentPoint > 360)
+    if (CurrentPoint > Mathf.PI * 2)
     {
-      CurrentPoint -= 360;
+      CurrentPoint -= Mathf.PI * 2;
     }
     else if (CurrentPoint < 0)
     {
-      // Moving anticlockwise, a negative value is brought back by adding 360, matching the upper
+      // Moving anticlockwise, a negative value is brought back by adding a lap, matching the upper
       // wrap.
-      CurrentPoint = 360 + CurrentPoint;
+      CurrentPoint = Mathf.PI * 2 + CurrentPoint;
     }
     // Set the object position
     transform.position = CurrentPosition;

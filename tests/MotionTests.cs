@@ -44,6 +44,9 @@ public class MotionTests
         Get<CircularMovement>("Circle").AntiClockwise = true;
         EngineHost.Frames(30);
         Assert.Equal(2.5f, Get<CircularMovement>("Circle").CurrentPoint, 2);
+        Get<CircularMovement>("Circle").CurrentPoint = 0.25f;
+        EngineHost.Frames(30);
+        Assert.Equal(2 * Mathf.PI - 0.25f, Get<CircularMovement>("Circle").CurrentPoint, 2);
     }
 
     [Fact]
