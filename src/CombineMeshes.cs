@@ -112,7 +112,7 @@ public class CombineMeshes : MonoBehaviour
                         Temp.z = k * InstanceSpace;
 
                         //Create Object
-                        GameObject TempInstance = (GameObject)Instantiate(Instances[CurIndex],
+                        GameObject TempInstance = Instantiate(Instances[CurIndex],
                             StartPosition + Temp,
                             Instances[CurIndex].transform.rotation,
                             InstanceList);

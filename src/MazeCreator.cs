@@ -158,7 +158,7 @@ public class MazeCreator : MonoBehaviour
                         Index = 1;
                     }
 
-                    GameObject TempObj = (GameObject)Instantiate(EnemyInstances[Index], transform);
+                    GameObject TempObj = Instantiate(EnemyInstances[Index], transform);
                     TempObj.transform.position = new Vector3(StartPosition.x + x * CellSize,
                                                         StartPosition.y + TempObj.transform.position.y,
                                                         StartPosition.z + y * CellSize);
@@ -178,7 +178,7 @@ public class MazeCreator : MonoBehaviour
                         // always hidden.
                         if (Random.Range(0, WallRandomAmount) < 1 || Cells[i][j] < 0)
                         {
-                            GameObject TempObj = (GameObject)Instantiate(WallInstances[Random.Range(0, WallInstances.Length)], transform);
+                            GameObject TempObj = Instantiate(WallInstances[Random.Range(0, WallInstances.Length)], transform);
 
                             WallC WC = TempObj.GetComponent<WallC>();
 

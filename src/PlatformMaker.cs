@@ -1047,16 +1047,16 @@ public class PlatformMaker : MonoBehaviour {
 
         for (int i = 0; i < 4; i++) {
             for (int j = 0; j < 4; j++) {
-                AnimationPixels.Add(new Color((float)j * 0.01f, 0, 0, 1));
+                AnimationPixels.Add(new Color(j * 0.01f, 0, 0, 1));
             }
         }
 
         for (int i = 0; i < 4; i++) {
             for (int j = 0; j < 4; j++) {
                 if (i == 0 || i == 2) {
-                    AnimationPixels.Add(new Color((float)j * 0.01f, 0, 0, 1));
+                    AnimationPixels.Add(new Color(j * 0.01f, 0, 0, 1));
                 } else {
-                    AnimationPixels.Add(new Color((float)(3 - j) * 0.01f, 0, 0, 1));
+                    AnimationPixels.Add(new Color((3 - j) * 0.01f, 0, 0, 1));
                 }
             }
         }
@@ -1065,16 +1065,16 @@ public class PlatformMaker : MonoBehaviour {
 
         for (int i = 0; i < 2; i++) {
             for (int j = 0; j < 8; j++) {
-                AnimationPixels.Add(new Color((float)j * 0.01f, 0, 0, 1));
+                AnimationPixels.Add(new Color(j * 0.01f, 0, 0, 1));
             }
         }
 
         for (int i = 0; i < 2; i++) {
             for (int j = 0; j < 8; j++) {
                 if (i == 0) {
-                    AnimationPixels.Add(new Color((float)j * 0.01f, 0, 0, 1));
+                    AnimationPixels.Add(new Color(j * 0.01f, 0, 0, 1));
                 } else {
-                    AnimationPixels.Add(new Color((float)(7 - j) * 0.01f, 0, 0, 1));
+                    AnimationPixels.Add(new Color((7 - j) * 0.01f, 0, 0, 1));
                 }
             }
         }

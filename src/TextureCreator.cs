@@ -356,8 +356,8 @@ public class TextureCreator : MonoBehaviour
             amountY = (int)(PointVerticalSpace * (SpaceList.Length - 1));
             sizeX = SpaceList[SpaceList.Length - 1 - amountX];
             sizeY = SpaceList[SpaceList.Length - 1 - amountY];
-            amountX = (int)(TextureSize / sizeX) + 1;
-            amountY = (int)(TextureSize / sizeY) + 1;
+            amountX = TextureSize / sizeX + 1;
+            amountY = TextureSize / sizeY + 1;
         }
         else
         {
@@ -367,8 +367,8 @@ public class TextureCreator : MonoBehaviour
             amountY = (int)(PointVerticalSpace * (TextureSize));
             sizeX = Mathf.Max(1, TextureSize - amountX);
             sizeY = Mathf.Max(1, TextureSize - amountY);
-            amountX = (int)(TextureSize / sizeX) + 1;
-            amountY = (int)(TextureSize / sizeY) + 1;
+            amountX = TextureSize / sizeX + 1;
+            amountY = TextureSize / sizeY + 1;
         }
 
         // The bias scales the count and not the step. SpaceBiasX 1 doubles 33 columns to 66,
@@ -909,8 +909,8 @@ public class TextureCreator : MonoBehaviour
         int int_v;
         int int_h;
         int final_i;
-        float hmin_image_x = ((float)BrushWidth / (float)sizex);
-        float hmin_image_y = ((float)BrushHeight / (float)sizey);
+        float hmin_image_x = ((float)BrushWidth / sizex);
+        float hmin_image_y = ((float)BrushHeight / sizey);
         for (int v = 0; v < sizey; v++)
         {
             for (int h = 0; h < sizex; h++)

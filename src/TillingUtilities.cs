@@ -112,7 +112,7 @@ public class TillingUtilities : MonoBehaviour
 	public static Vector2 GetTilePosition(Color c){
 		float a = Mathf.Floor (c.r * 100 + 0.5f);
 		float b = Mathf.Floor (c.g * 100 + 0.5f);
-		return new Vector2 (((int)(a / 10)+1)*2, (float)((int)((b-20) / 6) + 1));
+		return new Vector2 (((int)(a / 10)+1)*2, (int)((b-20) / 6) + 1);
 	}
 	public static Color[] GetTileFromTexture(Vector3Int pos, Texture2D tex){
 		return tex.GetPixels (pos.x, pos.y, pos.z, pos.z);
