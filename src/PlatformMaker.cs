@@ -5,9 +5,9 @@ using UnityEngine.SceneManagement;
 
 public class PlatformMaker : MonoBehaviour {
 
-    public UnityEngine.Transform ScreenMarker;
+    public Transform ScreenMarker;
     public Transform PlatformListParent;
-    public Vector2Int StageSize = new UnityEngine.Vector2Int(1024, 1024);
+    public Vector2Int StageSize = new Vector2Int(1024, 1024);
     public Vector2Int StageSizeTimes = new Vector2Int(1, 1);
 
     public int StageGridSize = 32;
