@@ -556,8 +556,6 @@ public class PhysicObject : MonoBehaviour{
     /// 8 plus Scale.y. Once the offset passes r, the sphere is released.
     /// </summary>
     void SetSpherePosition(Platform p, float dist){
-        float ang = Mathf.Atan2(p.Position.y - Position.y, p.Position.x - Position.x);
-
         float num = Mathf.Pow(p.Size.y, 2) - Mathf.Pow(p.Position.x - Position.x, 2) - Mathf.Pow(p.Position.z - Position.z, 2);
         if (num >= 0)
         {
@@ -945,7 +943,6 @@ public class PhysicObject : MonoBehaviour{
                     case 1:
                         //engrenagem
                         if(p.Position.y < Position.y){
-                            float prevg = Gravity;
                             Position.y = p.Position.y + p.Size.y + Scale.y;
                             SafePosition = Position;
                             if(StartPosition == Vector3.zero){

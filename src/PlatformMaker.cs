@@ -639,9 +639,7 @@ public class PlatformMaker : MonoBehaviour {
         // Auto-tile set key that TillingUtilities compares against; set n becomes (n+1)*0.2.
         float newindex = (index + 1) * 0.2f;
 
-        int tile8position = 0;
-
-        tile8position = TillingUtilities.SetAutoTile(x, y, StageTileTexture, newindex, false);
+        int tile8position = TillingUtilities.SetAutoTile(x, y, StageTileTexture, newindex, false);
 
         bool DontSet = false;
 
@@ -894,7 +892,7 @@ public class PlatformMaker : MonoBehaviour {
         GetTileAnimationTexture();
 
         for (int i = 0; i < TManager.transform.childCount; i++) {
-            Texture2D StageTex = new Texture2D(1, 1);
+            Texture2D StageTex;
 
             string layerdirpatch = "/Layer" + LayerLetters[i];
 
@@ -922,8 +920,6 @@ public class PlatformMaker : MonoBehaviour {
                     int w = lastLayerTextures[i].width;
                     int h = lastLayerTextures[i].height;
 
-                    Color[] newpixels = new Color[1];
-
                     // Copies only the overlapping area from the bottom-left corner. When
                     // shrinking, the copied size is limited to the new texture's size.
                     if (diffX < 0) {
@@ -935,7 +931,7 @@ public class PlatformMaker : MonoBehaviour {
                         h = StageTex.height;
                     }
 
-                    newpixels = lastLayerTextures[i].GetPixels(0, 0, w, h);
+                    Color[] newpixels = lastLayerTextures[i].GetPixels(0, 0, w, h);
 
                     StageTex.SetPixels(0, 0, w, h, newpixels);
                 }
@@ -957,7 +953,6 @@ public class PlatformMaker : MonoBehaviour {
             // Layers are display-only quads, so their default colliders are removed.
             DestroyImmediate(childTransform.GetComponent<MeshCollider>());
             childTransform.GetComponent<MeshRenderer>().receiveShadows = false;
-            MeshRenderer meshRenderer = childTransform.GetComponent<MeshRenderer>();
             Material childMaterial;
 
             if (!SceneMaterial) {

@@ -146,8 +146,7 @@ public class ShaderTextureJoiner : MonoBehaviour
 	private static Texture2D GetMaterialTexture(string name)
 	{
 		// Throws if the slot holds a texture that is not a Texture2D.
-		Texture2D tempT = (Texture2D)m.GetTexture(name);
-		return tempT;
+		return (Texture2D)m.GetTexture(name);
 	}//GetMaterialTexture fun
 
 	private static void SetTextureSize(Texture2D t)

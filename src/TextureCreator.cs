@@ -1139,9 +1139,6 @@ public class TextureCreator : MonoBehaviour
         if (!MergedTexture)
             MergedTexture = new Texture2D(TextureSize, TextureSize);
 
-        Color MainColor = BackgroundColor;
-        Color BlankColor = new Color(0, 0, 0, 0);
-
         Color[] mergedColors = ColorArray(TextureSize * TextureSize, BackgroundColor);
 
         // Layers are walked from last to first, so layer 0 is drawn last and ends on top.
