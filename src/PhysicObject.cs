@@ -271,7 +271,7 @@ public class PhysicObject : MonoBehaviour{
                 case 1:
                     // Type 1 is measured from the object's bottom point, its centre lowered by
                     // Scale.y, to the sphere centre, with Size.x as the radius. Once CurrentSphere
-                    // is set, contact holds even outside the radius until SetSphereP position
+                    // is set, contact holds even outside the radius until SetSpherePosition
                     // drops it.
                     float dist = Vector3.Distance(p.Position, Position - new Vector3(0, Scale.y, 0));
 
@@ -556,11 +556,11 @@ public class PhysicObject : MonoBehaviour{
     /// 8 plus Scale.y. Once the offset passes r, the sphere is released.
     /// </summary>
     void SetSpherePosition(Platform p, float dist){
-        float num = Mathf.Pow(p.Size.y, 2) - Mathf.Pow(p.Position.x - Position.x, 2) - Mathf.Pow(p.Position.z - Position.z, 2);
-        if (num >= 0)
+        float heightSquared = Mathf.Pow(p.Size.y, 2) - Mathf.Pow(p.Position.x - Position.x, 2) - Mathf.Pow(p.Position.z - Position.z, 2);
+        if (heightSquared >= 0)
         {
-            float sqrt = Mathf.Sqrt(num);
-            Position.y = p.Position.y + sqrt + Scale.y;
+            float height = Mathf.Sqrt(heightSquared);
+            Position.y = p.Position.y + height + Scale.y;
         }
         else
         {
