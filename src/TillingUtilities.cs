@@ -164,7 +164,7 @@ public class TillingUtilities : MonoBehaviour
 						arr[i * width + j] = original [(i * width) + (width - j) - 1];
 					}
 				}
-				Color[] st = new Color[t.width * t.height];;
+				Color[] st = new Color[t.width * t.height];
 				for (int i = 0; i < st.Length; i++) {
 					st [i] = arr[i];
 				}
