@@ -65,14 +65,14 @@ public class ShaderTextureJoiner : MonoBehaviour
 		return t == null;
 	}
 
-	private static Texture2D JoinTextures(int index, int texIndex)
+	private static Texture2D JoinTextures(int texIndex, int texTypeIndex)
 	{
 		Width = 0;
 		Height = 0;
 		Texture2D tempT = null;
-		if(index == 1)
+		if(texIndex == 1)
 		{
-			switch(texIndex)
+			switch(texTypeIndex)
 			{
 				case 1:
 					tempT = GetMaterialTexture("_SpecTexture");
@@ -94,7 +94,7 @@ public class ShaderTextureJoiner : MonoBehaviour
 		}//Texture1
 		else
 		{
-			switch(texIndex)
+			switch(texTypeIndex)
 			{
 				case 1:
 					tempT = GetMaterialTexture("_OcclusionTexture");
@@ -135,7 +135,7 @@ public class ShaderTextureJoiner : MonoBehaviour
 					c[i] = Color.white;
 				}
 			}
-			c = JoinTextureColor(c, tempT, texIndex);
+			c = JoinTextureColor(c, tempT, texTypeIndex);
 			OutTexture.SetPixels(c);
 			OutTexture.Apply();
 			return OutTexture;
