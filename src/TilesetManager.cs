@@ -49,10 +49,10 @@ public class TilesetManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The hide argument is passed straight to SetActive, so true shows the layer.
+	/// The show argument is passed straight to SetActive, so true shows the layer.
 	/// </summary>
-	public void HideLayer(int layer, bool hide){
-		transform.GetChild (layer).gameObject.SetActive (hide);
+	public void HideLayer(int layer, bool show){
+		transform.GetChild (layer).gameObject.SetActive (show);
 		
 	}
 }
